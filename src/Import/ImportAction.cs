@@ -1,0 +1,24 @@
+using CYVIVEX.Kernel.Security;
+using System.Xml.XPath;
+using System.Reflection;
+using CYVIVEX.Kernel;
+using CYVIVEX.Kernel.Metamodel;
+using CYVIVEX.Kernel.OperationModes;
+
+
+namespace CYVIVEX.Interface.Module.Comos.Import
+{
+    /// <summary>
+    /// The numeric values are fixed; code that stores or compares them as ints depends on them.
+    /// </summary>
+    public enum ImportAction : int
+    {
+        Create = 0,
+        Update = 1,
+        Delete = 2,
+        HandshakeAck = 3,
+        HandshakeNak = 4
+    }
+
+    
+}
