@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
-using CYVIVEX.Exceptions;
 using CYVIVEX.Interface.Module.Comos.Import;
-using CYVIVEX.Interface.Module.Comos.Objects;
 using CYVIVEX.Kernel;
 
 namespace CYVIVEX.Interface.Module.Comos

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using CYVIVEX.Exceptions;
 using CYVIVEX.Kernel;
 
 namespace CYVIVEX.Interface.Module.Comos

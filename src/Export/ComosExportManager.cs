@@ -5,9 +5,6 @@ using System.Xml;
 using System.IO;
 using System.Reflection;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.Proxies;
-using CYVIVEX.Kernel.XmlHandling;
-using CYVIVEX.Kernel.Web.XmlHandling;
 
 namespace CYVIVEX.Interface.Module.Comos.Export
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using System.Xml;
-using CYVIVEX.Kernel.XmlHandling;
 
 namespace CYVIVEX.Interface.Module.Comos.Export
 {

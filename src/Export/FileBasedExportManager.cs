@@ -4,11 +4,8 @@ using System.Linq;
 using System.Text;
 using CYVIVEX.Kernel;
 using System.Xml;
-using CYVIVEX.Kernel.XmlHandling;
 using System.IO;
-using CYVIVEX.Kernel.BusinessLayer;
 using System.Reflection;
-using CYVIVEX.Kernel.Caching;
 
 
 

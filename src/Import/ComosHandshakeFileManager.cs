@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using CYVIVEX.Kernel.XmlHandling;
 using System.Xml.XPath;
 
 namespace CYVIVEX.Interface.Module.Comos.Import

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml.XPath;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.StructuredContent;
 
 namespace CYVIVEX.Interface.Module.Comos.Import
 {

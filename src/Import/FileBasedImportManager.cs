@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.LogItems;
 
 using System.Linq;
 using System.Xml.XPath;

@@ -1,20 +1,8 @@
 using System;
 using System.Collections.Generic;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.Content;
-using CYVIVEX.Kernel.Metamodel;
 using System.Xml.XPath;
-using CYVIVEX.Kernel.Changeset;
-using CYVIVEX.Kernel.Changeset.Metric;
-using CYVIVEX.Linq;
-using CYVIVEX.Kernel.Expressions;
-using CYVIVEX.Interface.Util;
-using CYVIVEX.Kernel.GenericDB;
 using System.Reflection;
-using CYVIVEX.Kernel.Security;
-using CYVIVEX.Kernel.Manipulation;
-using CYVIVEX.Interface.Common;
-using CYVIVEX.Kernel.OperationModes;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 

@@ -1,9 +1,6 @@
-using CYVIVEX.Kernel.Security;
 using System.Xml.XPath;
 using System.Reflection;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.Metamodel;
-using CYVIVEX.Kernel.OperationModes;
 
 
 namespace CYVIVEX.Interface.Module.Comos.Import

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using CYVIVEX.Kernel;
-using CYVIVEX.Kernel.Content;
 using System.Xml.XPath;
 using System.Reflection;
 using System.IO;
 using System.Xml;
 using System.Threading.Tasks;
-using CYVIVEX.Kernel.Security;
-using CYVIVEX.Linq;
 
 namespace CYVIVEX.Interface.Module.Comos.Import
 {
