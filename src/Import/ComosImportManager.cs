@@ -55,7 +55,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
         /// Acknowledges or rejects an earlier export for every template whose external key matches
         /// the XML element name. Ack sets the export status to OutOfSync and Nak sets it to Failed.
         /// </summary>
-        public override bool ProcessHandshake(CYVIVEXEnvironment environment, XMLImportManager.ImportAction action, XPathNavigator comosObject, out Proxy proxy, out ProxyUpdateInformation pui)
+        public override bool ProcessHandshake(CYVIVEXEnvironment environment, ImportAction action, XPathNavigator comosObject, out Proxy proxy, out ProxyUpdateInformation pui)
         {
             var result = false;
             pui = null;
@@ -214,7 +214,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
         /// entry. The result is true if at least one matching template was processed successfully.
         /// Every object gets exactly one handshake entry, with the message cleared on success.
         /// </summary>
-        public override bool ProcessImportObject(CYVIVEXEnvironment environment, XMLImportManager.ImportAction action, XPathNavigator comosObject, IDictionary<string, string> xmlImportAttributes, out Proxy proxy, out ProxyUpdateInformation pui)
+        public override bool ProcessImportObject(CYVIVEXEnvironment environment, ImportAction action, XPathNavigator comosObject, IDictionary<string, string> xmlImportAttributes, out Proxy proxy, out ProxyUpdateInformation pui)
         {
             var result = false;
             pui = null;
@@ -425,8 +425,8 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                         out propertyItems) && propertyItems != null && propertyItems.Count() > 0)
                     {
                         var property = propertyItems.First();
-                        property.GetValueFromXml("uts", out var tsXmlValue);
-                        property.GetValueFromXml("uuser", out var user);
+                        XmlUtilities.GetXPathValue(property, BaseManager.XmlNSManager, "@uts", out var tsXmlValue);
+                        XmlUtilities.GetXPathValue(property, BaseManager.XmlNSManager, "@uuser", out var user);
                         var propertyTimestamp = Utilities.GetDateTimeFromTimeStamp(tsXmlValue);
 
                         //Only Import certain values
@@ -439,7 +439,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                         }
 
 
-                        if ( property.TrySelectChildNodes("value", false, out var values) )
+                        if ( XmlUtilities.TryGetXPathResult(property, BaseManager.XmlNSManager, "value", false, out var values) )
                         {
                             foreach (var val in values)
                             {
@@ -449,9 +449,9 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                 //Extended Information about multivalue properties
                                 if (val.HasAttributes)
                                 {
-                                    val.GetValueFromXml("lcid", out string lcidXmlString);
-                                    val.GetValueFromXml("lang", out var lang);
-                                    val.GetValueFromXml("idx", out var indexXmlString);
+                                    XmlUtilities.GetXPathValue(val, BaseManager.XmlNSManager, "@lcid", out string lcidXmlString);
+                                    XmlUtilities.GetXPathValue(val, BaseManager.XmlNSManager, "@lang", out var lang);
+                                    XmlUtilities.GetXPathValue(val, BaseManager.XmlNSManager, "@idx", out var indexXmlString);
 
                                     // The "lang" attribute takes precedence over "lcid". An lcid
                                     // is mapped through its culture's two-letter name, so 1031
