@@ -267,6 +267,8 @@ namespace CYVIVEX.Interface.Module.Comos.Export
                   return false; // additionally to pass the removing of the handshake xml node for changed
                 }
               }
+              // A deleted proxy is written with its object data only.
+              return true;
             }
           }
         }
