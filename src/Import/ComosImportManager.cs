@@ -494,7 +494,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                         ProxyProperty = mcp,
                                         Value = propertyValue,
                                         TimeStamp = propertyTimestamp,
-                                        Index = index,
+                                        Index = lcid != -1 ? lcid : index,
                                         ExternalKey = externalKey
                                     };
 
