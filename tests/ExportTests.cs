@@ -56,5 +56,23 @@ namespace CYVIVEX.Interface.Module.Comos.Tests
             Assert.False(Export(plant, folder, out file));
             Assert.Null(file);
         }
+
+        [Fact]
+        public void ExportSkipsUnvalidatedChangesAndDeletionsThatCameFromComos()
+        {
+            Plant plant = new Plant();
+            string folder = Plant.NewFolder();
+            plant.Import(Plant.PumpEntry("P1", "P-101", "1450") + Plant.PumpEntry("P2", "P-102", "2900"));
+            plant.Edit("P2", "SPEED", 3000.0);
+            Assert.True(Export(plant, folder, out XElement file));
+
+            plant.Import("", "<Pump comosUid=\"P2\" uts=\"2026-12-02T08:00:00Z\" uuser=\"comos\"/>");
+            plant.ObjectOf("P1").TrySetValue("SPEED", 1500.0);
+            plant.ObjectOf("P1").Save();
+
+            Assert.Equal(plant.ObjectOf("P1").ID, Assert.Single(plant.Pumps()).ID);
+            Assert.False(Export(plant, folder, out file));
+            Assert.Null(file);
+        }
     }
 }

@@ -49,9 +49,9 @@ namespace CYVIVEX.Interface.Module.Comos.Tests
             File.WriteAllText(Path.Combine(DataFolder, Guid.NewGuid() + ".xml"), "<ComosExport projectName=\"Plant\" projectUid=\"PRJ-1\" timeZone=\"UTC\"><Data>" + data + "</Data><Trash>" + trash + "</Trash></ComosExport>");
         }
 
-        public void Import(string data)
+        public void Import(string data, string trash = "")
         {
-            WriteComosExport(data);
+            WriteComosExport(data, trash);
             new ComosImportManager(DataFolder, ExportHandshakeFolder, ImportHandshakeFolder).ProcessImport(Environment, null, out var results);
         }
 
