@@ -71,52 +71,47 @@ namespace CYVIVEX.Interface.Scanner
         IEnumerable<Proxy> Scan();
     }
 
-    public class ProxyByImportStatusScanner : IProxyScanner
+    /// <summary>
+    /// The template's stored proxies that the condition selects.
+    /// </summary>
+    public abstract class ProxyScanner : IProxyScanner
     {
         private readonly MetaProxy template;
-        private readonly ProxyImportStatus status;
+        private readonly Func<Proxy, bool> condition;
 
+        protected ProxyScanner(MetaProxy template, Func<Proxy, bool> condition)
+        {
+            this.template = template;
+            this.condition = condition;
+        }
+
+        public IEnumerable<Proxy> Scan()
+        {
+            return template.StoredProxies().Where(condition);
+        }
+    }
+
+    public class ProxyByImportStatusScanner : ProxyScanner
+    {
         public ProxyByImportStatusScanner(MetaProxy template, ProxyImportStatus status)
+            : base(template, p => p.ImportStatus == status)
         {
-            this.template = template;
-            this.status = status;
-        }
-
-        public IEnumerable<Proxy> Scan()
-        {
-            return template.StoredProxies().Where(p => p.ImportStatus == status);
         }
     }
 
-    public class ProxyByExportStatusScanner : IProxyScanner
+    public class ProxyByExportStatusScanner : ProxyScanner
     {
-        private readonly MetaProxy template;
-        private readonly ProxyExportStatus status;
-
         public ProxyByExportStatusScanner(MetaProxy template, ProxyExportStatus status)
+            : base(template, p => p.ExportStatus == status)
         {
-            this.template = template;
-            this.status = status;
-        }
-
-        public IEnumerable<Proxy> Scan()
-        {
-            return template.StoredProxies().Where(p => p.ExportStatus == status);
         }
     }
 
-    public class ProxyExportScanner : IProxyScanner
+    public class ProxyExportScanner : ProxyScanner
     {
-        private readonly MetaProxy template;
-
         public ProxyExportScanner(MetaProxy template)
+            : base(template, p => p.ExportStatus > ProxyExportStatus.NotActive)
         {
-            this.template = template;
-        }
-
-        public IEnumerable<Proxy> Scan()
-        {
-            return template.StoredProxies().Where(p => p.ExportStatus > ProxyExportStatus.NotActive);
         }
     }
 }
