@@ -82,13 +82,7 @@ namespace CYVIVEX.Kernel
                 }
                 foreach (MetaProxyProperty property in proxy.Template.ImportMetaProxyProperties().Where(p => p.TargetPropertyName != null))
                 {
-                    if (proxy.TryGetProperty(ProxyPropertyDescriptor.AssemblePropertyName(property.Name, true), out BaseProperty importValues))
-                    {
-                        foreach (int index in importValues.Indexes)
-                        {
-                            proxy.Target.SetValue(property.TargetPropertyName, index, importValues.GetValue(index), importValues.GetTime(index));
-                        }
-                    }
+                    CopyValues(proxy, ProxyPropertyDescriptor.AssemblePropertyName(property.Name, true), proxy.Target, property.TargetPropertyName);
                 }
                 proxy.Target.Save();
             }
@@ -109,15 +103,23 @@ namespace CYVIVEX.Kernel
             }
             foreach (MetaProxyProperty property in proxy.Template.ExportMetaProxyProperties().Where(p => p.TargetPropertyName != null))
             {
-                if (proxy.Target.TryGetProperty(property.TargetPropertyName, out BaseProperty targetProperty))
-                {
-                    foreach (int index in targetProperty.Indexes)
-                    {
-                        proxy.SetValue(ProxyPropertyDescriptor.AssemblePropertyName(property.Name, false), index, targetProperty.GetValue(index), targetProperty.GetTime(index));
-                    }
-                }
+                CopyValues(proxy.Target, property.TargetPropertyName, proxy, ProxyPropertyDescriptor.AssemblePropertyName(property.Name, false));
             }
             return new ProxyExportInformation(ProxyExportStatus.Completed);
+        }
+
+        /// <summary>
+        /// Copies every index of a property, each with the time at which it was set.
+        /// </summary>
+        private static void CopyValues(BaseClass source, string sourceName, BaseClass destination, string destinationName)
+        {
+            if (source.TryGetProperty(sourceName, out BaseProperty values))
+            {
+                foreach (int index in values.Indexes)
+                {
+                    destination.SetValue(destinationName, index, values.GetValue(index), values.GetTime(index));
+                }
+            }
         }
 
         public void SetImportCompletedStatus(Proxy proxy, bool success, bool failed)
