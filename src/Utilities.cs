@@ -318,7 +318,7 @@ namespace CYVIVEX.Interface.Module.Comos
 					if (typeof(T).IsAssignableFrom(typeof(double)))
 					{
 						double dbl = 0.0;
-						if (double.TryParse(value.ToString(), out dbl))
+						if (double.TryParse(value.ToString(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out dbl))
 						{
 							result = dbl;
 						}

@@ -123,6 +123,11 @@ namespace CYVIVEX.Interface.Module.Comos.Export
                       proxy.ExportStatus = ProxyExportStatus.NotExported;
                     }
                   }
+                  else
+                  {
+                    // An unchanged proxy needs no export, which is no failure.
+                    allExported = true;
+                  }
                 }
               }
               else
@@ -136,8 +141,8 @@ namespace CYVIVEX.Interface.Module.Comos.Export
             }
 
             // Every scanned proxy is saved, also the ones skipped or failed, so status changes
-            // made above persist.
-            if (!proxy.IsSaved())
+            // made above persist; exported ones wait in m_exportedProxies until the file is written.
+            if (!proxy.IsSaved() && !m_exportedProxies.Contains(proxy))
             {
               proxy.Save();
             }
@@ -288,8 +293,7 @@ namespace CYVIVEX.Interface.Module.Comos.Export
         }
 
         string lastChgUserName = Utilities.GetLastChangeLoginName(proxy.Target);
-        // Uses the default DateTime.ToString format, which depends on the current culture, unlike
-        // the property timestamps that use the Comos format.
+        // GetLastChangeTimeStamp already returns the Comos format.
         string lastChgTs = Utilities.GetLastChangeTimeStamp(proxy.Target).ToString();
 
         string comosUid;
@@ -321,7 +325,7 @@ namespace CYVIVEX.Interface.Module.Comos.Export
 
     /// <summary>
     /// Writes one element per exportable property and reports through vtsWritten whether any
-    /// property carried a validation timestamp; returns true if at least one value was written.
+    /// written value carried a validation timestamp; returns true if at least one value was written.
     /// </summary>
     private bool ExportPropertiesData(Proxy proxy, MetaProxy metaProxy, XmlElement objectXmlNode, DateTime ts, out bool vtsWritten)
     {
@@ -391,7 +395,6 @@ namespace CYVIVEX.Interface.Module.Comos.Export
                 if (comosValTs != null)
                 {
                   XmlUtilities.CreateXmlAttribute(propertyElement, "vts", comosValTs, out attribute);
-                  vtsWritten = true;
                 }
 
                 // check if it is NULL at CYVIVEX and not at comos
@@ -448,9 +451,7 @@ namespace CYVIVEX.Interface.Module.Comos.Export
                       double dec;
                       if (!valueNullInCyvivex && this.TryGetChangedTValueforExport(proxy, metaProxyProperty.Name, idx, out dec, out orgValTs))
                       {
-                        // Formatted with the current culture, so the decimal separator depends on
-                        // the machine settings.
-                        value = dec.ToString();
+                        value = dec.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         writtenToXml = true;
                       }
                       break;
@@ -503,8 +504,10 @@ namespace CYVIVEX.Interface.Module.Comos.Export
                 }
               }
 
-              // Once true it stays true; properties that write nothing leave it unchanged.
+              // Once true it stays true; properties that write nothing leave it unchanged. A vts
+              // counts only where the value kept it, since RemoveAll drops it with the value.
               if (writtenToXml && !atLeastOneItemWritten) atLeastOneItemWritten = writtenToXml;
+              if (writtenToXml && comosValTs != null) vtsWritten = true;
             }
           }
         }

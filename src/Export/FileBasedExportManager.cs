@@ -63,10 +63,10 @@ namespace CYVIVEX.Interface.Module.Comos.Export
         CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), string.Format("Process {0} / {1} ( {2} )", mp.Name, mp.Description, mp.ID), "CUSTOMIZING");
         XmlDocument exportDoc;
         // A null document with true result means nothing to write; SaveXmlExport ignores it, but
-        // proxies are still persisted.
-        if (this.ExportData(mp, out exportDoc))
+        // proxies are still persisted. A file that could not be written fails the export, and
+        // its proxies are not persisted.
+        if (this.ExportData(mp, out exportDoc) && this.SaveXmlExport(exportDoc, interfaceAdmin, mp))
         {
-          this.SaveXmlExport(exportDoc, interfaceAdmin, mp);
           this.PersistExportedProxies();
         }
         else
@@ -93,7 +93,8 @@ namespace CYVIVEX.Interface.Module.Comos.Export
     /// <summary>
     /// Saves Xmldata to File.
     /// </summary>
-    private void SaveXmlExport(XmlDocument exportDoc, InterfaceAdministration interfaceAdmnin, MetaProxy metaProxy)
+    /// <returns>false if the file could not be written, true otherwise</returns>
+    private bool SaveXmlExport(XmlDocument exportDoc, InterfaceAdministration interfaceAdmnin, MetaProxy metaProxy)
     {
 
       if (exportDoc != null)
@@ -129,10 +130,11 @@ namespace CYVIVEX.Interface.Module.Comos.Export
         }
         catch (Exception e)
         {
-          // Write errors are only logged; the caller still persists the proxies as exported.
           CYVIVEXKernel.LogException(103014, this, e);
+          return false;
         }
       }
+      return true;
     }
 
     protected virtual string RelativeExportDataFileName(string interfaceName, string proxyName)
