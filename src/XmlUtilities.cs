@@ -71,10 +71,7 @@ namespace CYVIVEX.Interface.Module.Comos
 							nameSpace = navigator.GetNamespace(xmlNs);
 						}
 						value = navigator.GetAttribute(expression.Substring(1, expression.Length - 1), nameSpace);
-						// The result reflects whether Select finds the attribute without the
-						// namespace manager, so a namespaced attribute can have a value and still
-						// return false.
-						return navigator.Select(expression).Count > 0;
+						return navigator.Clone().MoveToAttribute(expression.Substring(1, expression.Length - 1), nameSpace);
 					}
 					else
 					{

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml.XPath;
 using CYVIVEX.Kernel;
 using Xunit;
 
@@ -62,6 +64,16 @@ namespace CYVIVEX.Interface.Module.Comos.Tests
             Assert.Equal(2.5, Utilities.ConvertTo<double>("2.5"));
             Assert.Equal("48.1;11.5", Utilities.ConvertTo<GeoInformation>("48.1;11.5").ToString());
             Assert.Null(Utilities.ConvertTo<string>(""));
+        }
+
+        [Fact]
+        public void GetXPathValueFindsAttributesInTheirNamespace()
+        {
+            XPathNavigator pump = new XPathDocument(new StringReader("<Pump xmlns:comos=\"http://www.fentalin.com/xs/comos\" comos:uid=\"P1\"/>")).CreateNavigator().SelectSingleNode("Pump");
+
+            Assert.True(XmlUtilities.GetXPathValue(pump, null, "@uid", out string value, "comos"));
+            Assert.Equal("P1", value);
+            Assert.False(XmlUtilities.GetXPathValue(pump, null, "@name", out value));
         }
     }
 }

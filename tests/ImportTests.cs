@@ -93,6 +93,37 @@ namespace CYVIVEX.Interface.Module.Comos.Tests
             Assert.Equal(ProxyExportStatus.OutOfSync, plant.ProxyOf("P1").ExportStatus);
             Assert.Equal(ProxyExportStatus.Failed, plant.ProxyOf("P2").ExportStatus);
             Assert.Equal("reply.xml.processed", Path.GetFileName(Directory.GetFiles(plant.ImportHandshakeFolder).Single()));
+
+            plant.Template.ImportMetaProxyProperties().Find(p => p.Name == "COMOS_UID").TrySetValue("EXTERNAL_KEY", "legacyUid");
+            File.WriteAllText(Path.Combine(plant.ImportHandshakeFolder, "reply2.xml"), "<ComosHandshake><Ack><Pump comosUid=\"P2\" cyvivexUid=\"" + plant.ObjectOf("P2").ID + "\"/></Ack></ComosHandshake>");
+            new ComosImportManager(plant.DataFolder, plant.ExportHandshakeFolder, plant.ImportHandshakeFolder).ProcessHandshakeImport(plant.Environment);
+            Assert.Equal(ProxyExportStatus.OutOfSync, plant.ProxyOf("P2").ExportStatus);
+        }
+
+        [Fact]
+        public void OneFailedFileOrUnwrittenReplyFailsTheImport()
+        {
+            string good = "<ComosExport><Data>" + Plant.PumpEntry("P1", "P-101", "1") + "</Data></ComosExport>";
+            string bad = "<ComosExport><Data><Valve comosUid=\"V1\" uts=\"2026-12-01T08:00:00Z\"/></Data></ComosExport>";
+            foreach (bool goodLast in new[] { false, true })
+            {
+                Plant plant = new Plant();
+                File.WriteAllText(Path.Combine(plant.DataFolder, "a.xml"), goodLast ? bad : good);
+                File.WriteAllText(Path.Combine(plant.DataFolder, "b.xml"), goodLast ? good : bad);
+                ComosImportManager manager = new ComosImportManager(plant.DataFolder, plant.ExportHandshakeFolder, plant.ImportHandshakeFolder);
+                Assert.False(manager.ProcessImport(plant.Environment, null, out var results));
+
+                string ack = "<ComosHandshake><Ack><Pump comosUid=\"P1-NEW\" cyvivexUid=\"" + plant.ObjectOf("P1").ID + "\"/></Ack></ComosHandshake>";
+                string unknown = "<ComosHandshake><Ack><Valve comosUid=\"V1\"/></Ack></ComosHandshake>";
+                File.WriteAllText(Path.Combine(plant.ImportHandshakeFolder, "a.xml"), goodLast ? unknown : ack);
+                File.WriteAllText(Path.Combine(plant.ImportHandshakeFolder, "b.xml"), goodLast ? ack : unknown);
+                Assert.False(manager.ProcessHandshakeImport(plant.Environment));
+                Assert.NotNull(plant.ProxyOf("P1-NEW"));
+            }
+
+            Plant other = new Plant();
+            other.WriteComosExport(Plant.PumpEntry("P1", "P-101", "1"));
+            Assert.False(new ComosImportManager(other.DataFolder, Path.Combine(other.ExportHandshakeFolder, "missing"), other.ImportHandshakeFolder).ProcessImport(other.Environment, null, out var unanswered));
         }
 
         [Fact]

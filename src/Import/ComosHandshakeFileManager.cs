@@ -88,7 +88,8 @@ namespace CYVIVEX.Interface.Module.Comos.Import
     /// <summary>
     /// Saves the content of the comos handshake file to the disc
     /// </summary>
-    public void SaveHandshakeXML(string FullFileName)
+    /// <returns>false if the file could not be saved</returns>
+    public bool SaveHandshakeXML(string FullFileName)
     {
       try
       {
@@ -106,14 +107,14 @@ namespace CYVIVEX.Interface.Module.Comos.Import
             }
           }
 
-          // Any error while saving is swallowed, so callers cannot tell whether the file was
-          // written.
           this.Handshake.Save(FullFileName);
         }
       }
       catch (Exception)
       {
+        return false;
       }
+      return true;
     }
 
     /// <summary>

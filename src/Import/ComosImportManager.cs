@@ -307,14 +307,18 @@ namespace CYVIVEX.Interface.Module.Comos.Import
         }
 
         /// <summary>
-        /// Returns false for a null proxy, for a stored empty uid, and when a differing uid could
-        /// not be written.
+        /// Returns false for a null proxy, for a template without a comosUid mapping, for a stored
+        /// empty uid, and when a differing uid could not be written.
         /// </summary>
         private bool SetComosUidToProxy(Proxy proxy, XPathNavigator comosObject, DateTime timeStamp)
         {
             if (proxy != null)
             {
                 var mp2 = Utilities.GetProxyPropertyByComosXmlName("comosUid", proxy.MetaClass as MetaProxy);
+                if (mp2 == null)
+                {
+                    return false;
+                }
                 var proxyVal = "";
                 DateTime? valueTimeStamp = null;
                 var xmlVal = comosObject.GetAttribute("comosUid", "");

@@ -57,6 +57,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                 // für jede Datei xml-import-processing starten
                 if (files.Count() > 0)
                 {
+                    allImportsSuccessful = true;
                     foreach (FileInfo file in files)
                     {
                         CYVIVEXKernel.LogCustomizing(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("File: {0}", file));
@@ -78,10 +79,9 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                         ReadXPathImportAttributes(xmldocument, out dict);
 
                         IList<ProxyUpdateInformation> proxyupdateinformationlistLocal;
-                        // Only the last file's result is kept, so the return value reflects the
-                        // final file, not all files. It stays false when no files exist or
-                        // configuration fails.
-                        allImportsSuccessful = ImportData(environment, xmldocument, out proxyupdateinformationlistLocal);
+                        // One failed file makes the result false. It stays false when no files
+                        // exist or configuration fails.
+                        allImportsSuccessful &= ImportData(environment, xmldocument, out proxyupdateinformationlistLocal);
 
                         proxyupdateinformationlist.AddRange(proxyupdateinformationlistLocal);
 
@@ -94,7 +94,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                             // The file name still carries the work suffix here ("a.xml.tmp"), so
                             // it is stripped to give "<SessionID>_a.xml".
                             exportFilename = exportFilename.Replace(FILE_WORK_SUFFIX, "");
-                            ComosHandshakeFileManager.SaveHandshakeXML(exportFilename);
+                            allImportsSuccessful &= ComosHandshakeFileManager.SaveHandshakeXML(exportFilename);
                         }// if..
 
                         // FileInfo.MoveTo updates this object's path, so FullName now ends in
@@ -159,6 +159,8 @@ namespace CYVIVEX.Interface.Module.Comos.Import
 
             IEnumerable<FileInfo> files = Directory.EnumerateFiles(HandshakeDataFolderImport, "*" + FILE_DATA_SUFFIX)
                                                    .Select(x => new FileInfo(x));
+            // False without files; one failed file makes it false.
+            allImportsSuccessful = files.Any();
             foreach (FileInfo file in files)
             {
                 CYVIVEXKernel.LogCustomizing(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("File: {0}", file));
@@ -166,7 +168,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                 file.MoveTo(file.FullName + FILE_WORK_SUFFIX);
 
                 // The handler receives the FileInfo already pointing at the ".tmp" path.
-                allImportsSuccessful = ImportHandshake(environment, file);
+                allImportsSuccessful &= ImportHandshake(environment, file);
 
                 // Same rename sequence as the data import: ".xml" becomes ".xml.tmp" and then
                 // ".xml.processed".
