@@ -290,13 +290,12 @@ namespace CYVIVEX.Interface.Module.Comos
 		public static string ConvertToComosTimeStampFormat(DateTime dt)
 		{
 			// Converts to UTC before formatting; a Local 14:08 at UTC+2 becomes "...T12:08:56Z".
-			return dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+			return dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public static T ConvertTo<T>(object value)
 		{
-			// Each branch below runs when T can take that type, so for object the later bool
-			// branch overwrites the earlier results.
+			// The first branch whose type T can take runs, so for object the string wins.
 			object result = default(T);
 			if (value != null)
 			{
@@ -306,7 +305,7 @@ namespace CYVIVEX.Interface.Module.Comos
 					{
 						result = value.ToString();
 					}
-					if (typeof(T).IsAssignableFrom(typeof(GeoInformation)))
+					else if (typeof(T).IsAssignableFrom(typeof(GeoInformation)))
 					{
 						GeoInformation geoInfo = null;
 						if (GeoInformation.TryParse(value.ToString(), out geoInfo))
@@ -315,7 +314,7 @@ namespace CYVIVEX.Interface.Module.Comos
 						}
 
 					}
-					if (typeof(T).IsAssignableFrom(typeof(double)))
+					else if (typeof(T).IsAssignableFrom(typeof(double)))
 					{
 						double dbl = 0.0;
 						if (double.TryParse(value.ToString(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out dbl))
@@ -323,7 +322,7 @@ namespace CYVIVEX.Interface.Module.Comos
 							result = dbl;
 						}
 					}
-					if (typeof(T).IsAssignableFrom(typeof(int)))
+					else if (typeof(T).IsAssignableFrom(typeof(int)))
 					{
 						int i = 0;
 						if (int.TryParse(value.ToString(), out i))
@@ -332,7 +331,7 @@ namespace CYVIVEX.Interface.Module.Comos
 						}
 					}
 
-					if (typeof(T).IsAssignableFrom(typeof(bool)))
+					else if (typeof(T).IsAssignableFrom(typeof(bool)))
 					{
 						bool b = false;
 						if (value != null)

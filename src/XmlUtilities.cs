@@ -122,17 +122,17 @@ namespace CYVIVEX.Interface.Module.Comos
 
 		public static XmlDeclaration AddXmlDeclaration(XmlDocument xmlDoc)
 		{
+			XmlDeclaration xmldecl = null;
 			if (xmlDoc != null)
 			{
 				// The declaration always claims UTF-16, whatever encoding the document is later
 				// saved with.
-				XmlDeclaration xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "UTF-16", null);
+				xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "UTF-16", null);
 				XmlElement root = xmlDoc.DocumentElement;
 				xmlDoc.InsertBefore(xmldecl, root);
 			}
 
-			// Always returns null, even after inserting the declaration.
-			return null;
+			return xmldecl;
 		}
 
 		public static bool TryGetXPathResult(XPathNavigator navigator, XmlNamespaceManager XmlNSManager, string expression, bool singleNode, out List<XPathNavigator> result)

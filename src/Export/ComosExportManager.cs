@@ -47,7 +47,7 @@ namespace CYVIVEX.Interface.Module.Comos.Export
         {
           // The batch file only starts when the whole export returned true, and it is started
           // without waiting for it to finish.
-          System.Diagnostics.Process.Start(postProcessBatchFile);
+          System.Diagnostics.Process.Start(postProcessBatchFile)?.Dispose();
           CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), MessageManager.GetMessage(CustomMessages.ExportStarted), "CUSTOMIZING");
         }
 

@@ -99,11 +99,14 @@ namespace CYVIVEX.Interface.Module.Comos.Import
           XmlUtilities.AddXmlDeclaration(this.Handshake);
 
           XmlAttribute attribute;
-          if (this.xmlImportAttributes != null)
+          lock (this.threadLock)
           {
-            foreach (KeyValuePair<string, string> value in this.xmlImportAttributes)
+            if (this.xmlImportAttributes != null)
             {
-              XmlUtilities.CreateXmlAttribute(this.Handshake.DocumentElement, value.Key, value.Value, out attribute);
+              foreach (KeyValuePair<string, string> value in this.xmlImportAttributes)
+              {
+                XmlUtilities.CreateXmlAttribute(this.Handshake.DocumentElement, value.Key, value.Value, out attribute);
+              }
             }
           }
 

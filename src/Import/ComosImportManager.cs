@@ -37,7 +37,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
             {
                 if (!string.IsNullOrEmpty(postProcessBatchFile) && File.Exists(postProcessBatchFile))
                 {
-                    Process.Start(postProcessBatchFile);
+                    Process.Start(postProcessBatchFile)?.Dispose();
                     //Call extra batch started
                     CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), string.Format("{0}-{1}", CustomMessages.ImportStarted, postProcessBatchFile), "CUSTOMIZING");
                 }
@@ -379,7 +379,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                 {
                     failedMP2s.Append("\t" + failedProperties[failedMP].Name + " (" + failedProperties[failedMP].Description + ") with External Key: " + externalKey + Environment.NewLine);
                 }
-                textContent = string.Format("MetaProxy: " + mcProxy.Name + " (" + mcProxy.Description + ") - Proxy ExternalPrimaryKey: " + proxyExternalPK.ToString() + " with ID: " + proxy.ID + Environment.NewLine + failedMP2s.ToString());
+                textContent = string.Format("{0}", "MetaProxy: " + mcProxy.Name + " (" + mcProxy.Description + ") - Proxy ExternalPrimaryKey: " + proxyExternalPK.ToString() + " with ID: " + proxy.ID + Environment.NewLine + failedMP2s.ToString());
 
                 CYVIVEXKernel.LogDebugOutput(MethodBase.GetCurrentMethod(), 103010, textContent, this);
             }
@@ -594,7 +594,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
         }
         private bool WritePropertyValueToProxy(Proxy proxy, MetaProxyProperty proxyProperty, string propValue, DateTime propDT, int idx, string externalKey)
         {
-            var result = false;
+            var result = true;
             object setValue = null;
 
             switch (proxyProperty.PropertyType)
