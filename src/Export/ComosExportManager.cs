@@ -543,17 +543,17 @@ namespace CYVIVEX.Interface.Module.Comos.Export
       proxyValue = null;
       if (proxy != null)
       {
-        MetaProxyProperty propChgUser = Utilities.GetProxyPropertyByComosXmlName(externalName, mProxy);
-        if (propChgUser != null)
+        MetaProxyProperty metaProxyProperty = Utilities.GetProxyPropertyByComosXmlName(externalName, mProxy);
+        if (metaProxyProperty != null)
         {
           DateTime? orgValueTs;
           if (export)
           {
-            return proxy.TryGetExportValue<string>(propChgUser.Name, out proxyValue, out orgValueTs);
+            return proxy.TryGetExportValue<string>(metaProxyProperty.Name, out proxyValue, out orgValueTs);
           }
           else
           {
-            return proxy.TryGetImportValue<string>(propChgUser.Name, out proxyValue, out orgValueTs);
+            return proxy.TryGetImportValue<string>(metaProxyProperty.Name, out proxyValue, out orgValueTs);
           }
         }
       }

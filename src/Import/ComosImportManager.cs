@@ -418,7 +418,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                     }
                 }
 
-                var valueFound = false;
+                var valueMissing = false;
 
                 var xmlKeyFound = Utilities.TryGetExternalKey(mcProxy, mcp, out externalKey);
                 if (xmlKeyFound && !string.IsNullOrWhiteSpace(externalKey))
@@ -448,7 +448,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                             foreach (var val in values)
                             {
                                 var index = -1;
-                                var lcid = -1;
+                                var languageIndex = -1;
 
                                 //Extended Information about multivalue properties
                                 if (val.HasAttributes)
@@ -464,7 +464,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                     if (!string.IsNullOrWhiteSpace(lang) &&
                                         languageManager.TryGetLanguageIndex(lang, out int lngIdx))
                                     {
-                                        lcid = lngIdx;
+                                        languageIndex = lngIdx;
                                     }
                                     else
                                     {
@@ -474,7 +474,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                             ci = new System.Globalization.CultureInfo(lcidInt);
                                             if (languageManager.TryGetLanguageIndex(ci.TwoLetterISOLanguageName, out lngIdx))
                                             {
-                                                lcid = lngIdx;
+                                                languageIndex = lngIdx;
                                             }
                                         }
                                     }
@@ -498,7 +498,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                         ProxyProperty = mcp,
                                         Value = propertyValue,
                                         TimeStamp = propertyTimestamp,
-                                        Index = lcid != -1 ? lcid : index,
+                                        Index = languageIndex != -1 ? languageIndex : index,
                                         ExternalKey = externalKey
                                     };
 
@@ -506,13 +506,13 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                                 }
                                 else
                                 {
-                                    valueFound = true;
+                                    valueMissing = true;
                                 }
                             }
                         }
                         else
                         {
-                            valueFound = true;
+                            valueMissing = true;
                         }
                     }
                     //if no value property found --> maybe Attribute available with the same name as ExternalKey
@@ -521,7 +521,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                         var attributeValue = xmlHeaderImportAttributes[externalKey];
                         if (string.IsNullOrWhiteSpace(attributeValue))
                         {
-                            valueFound = true;
+                            valueMissing = true;
                         }
 
                         ImportValueItem item = new ImportValueItem()
@@ -537,14 +537,14 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                     }
                     else
                     {
-                        valueFound = true;
+                        valueMissing = true;
                         //this import is allowed to fail with warning
                         //otherwise the mp2s vs comos might get out of sync
                     }
 
                     // Failures are keyed by external key, so when two properties share a key only
                     // the first one is logged.
-                    if (valueFound && !failedValues.ContainsKey(externalKey))
+                    if (valueMissing && !failedValues.ContainsKey(externalKey))
                     {
                         failedValues.Add(externalKey, mcp);
                     }
