@@ -94,7 +94,6 @@ namespace CYVIVEX.Interface.Module.Comos
 		/// </summary>
 		public override IList<ProxyUpdateInformationBase> Execute()
 		{
-			IList<ProxyUpdateInformationBase> updateInfos = null;
 			if (HasValidAttributes())
 			{
 				ComosImportManager importManager = new ComosImportManager(
@@ -117,7 +116,7 @@ namespace CYVIVEX.Interface.Module.Comos
 				CYVIVEXKernel.LogWarning(MethodInfo.GetCurrentMethod(),
 					102012, this, "Provided Attributes are invalid. Cannot execute.");
 			}
-			return updateInfos;
+			return null;
 		}
 
 		/// <summary>

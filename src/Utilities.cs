@@ -192,8 +192,6 @@ namespace CYVIVEX.Interface.Module.Comos
 		{
 			if (cyvivexObject != null)
 			{
-				// This ts is not used; the property is read again on the next line.
-				DateTime ts = cyvivexObject.UpdateTimeStamp;
 				return ConvertToComosTimeStampFormat(cyvivexObject.UpdateTimeStamp);
 			}
 			// With null the result is DateTime.MinValue converted to UTC, not an empty string.
@@ -244,7 +242,7 @@ namespace CYVIVEX.Interface.Module.Comos
 					}
 					// A value counts only if a timestamp came back with it; otherwise
 					// DateTime.MinValue is returned.
-					if (b && ts.HasValue && ts.Value != null)
+					if (b && ts.HasValue)
 					{
 						return ts.Value;
 					}

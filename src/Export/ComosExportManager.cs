@@ -243,7 +243,7 @@ namespace CYVIVEX.Interface.Module.Comos.Export
           // A missing owner is only logged; the proxy is still exported.
           if (this.TryGetProxyPropertyValue(proxy, metaProxy, "ComosOwner", true, out comosExternalOwner) && String.IsNullOrEmpty(comosExternalOwner))
           {
-            CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), string.Format("Owner missing"), "CUSTOMIZING");
+            CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), "Owner missing", "CUSTOMIZING");
           }
 
           string comosExternalKey;

@@ -379,7 +379,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                 {
                     failedMP2s.Append("\t" + failedProperties[failedMP].Name + " (" + failedProperties[failedMP].Description + ") with External Key: " + externalKey + Environment.NewLine);
                 }
-                textContent = string.Format("{0}", "MetaProxy: " + mcProxy.Name + " (" + mcProxy.Description + ") - Proxy ExternalPrimaryKey: " + proxyExternalPK.ToString() + " with ID: " + proxy.ID + Environment.NewLine + failedMP2s.ToString());
+                textContent = "MetaProxy: " + mcProxy.Name + " (" + mcProxy.Description + ") - Proxy ExternalPrimaryKey: " + proxyExternalPK.ToString() + " with ID: " + proxy.ID + Environment.NewLine + failedMP2s.ToString();
 
                 CYVIVEXKernel.LogDebugOutput(MethodBase.GetCurrentMethod(), 103010, textContent, this);
             }
@@ -600,20 +600,16 @@ namespace CYVIVEX.Interface.Module.Comos.Import
             switch (proxyProperty.PropertyType)
             {
                 case PropertyTypes.Boolean:
-                    var boolval = Utilities.ConvertTo<bool>(propValue);
-                    setValue = boolval;
+                    setValue = Utilities.ConvertTo<bool>(propValue);
                     break;
                 case PropertyTypes.Double:
-                    var dblval = Utilities.ConvertTo<double>(propValue);
-                    setValue = dblval;
+                    setValue = Utilities.ConvertTo<double>(propValue);
                     break;
                 case PropertyTypes.Integer:
-                    var intval = Utilities.ConvertTo<int>(propValue);
-                    setValue = intval;
+                    setValue = Utilities.ConvertTo<int>(propValue);
                     break;
                 case PropertyTypes.GeoInformation:
-                    var geoval = Utilities.ConvertTo<GeoInformation>(propValue);
-                    setValue = geoval;
+                    setValue = Utilities.ConvertTo<GeoInformation>(propValue);
                     break;
                 case PropertyTypes.DateTime:
                     // An empty date becomes DateTime.MinValue and is not treated as a missing
@@ -698,11 +694,8 @@ namespace CYVIVEX.Interface.Module.Comos.Import
 
             if (pui.Successfull)
             {
-                if (pui.Successfull)
-                {
-                    Utilities.ProcessUpdatedReferences(pui.UpdatedReferences(), true);
-                    CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), MessageManager.GetMessage(CustomMessages.ReferencesUpdated), "CUSTOMIZING");
-                }
+                Utilities.ProcessUpdatedReferences(pui.UpdatedReferences(), true);
+                CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), MessageManager.GetMessage(CustomMessages.ReferencesUpdated), "CUSTOMIZING");
             }
             else
             {

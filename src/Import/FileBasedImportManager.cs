@@ -136,7 +136,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
 
                     // Seven keys are always added, so this returns true whenever no exception
                     // occurs, even if every attribute is missing and its value is empty.
-                    return (xmlImportAttributes.Count > 0) ? true : false;
+                    return xmlImportAttributes.Count > 0;
                 }
                 catch (Exception ex)
                 {

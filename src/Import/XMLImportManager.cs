@@ -5,7 +5,6 @@ using System.Xml.XPath;
 using System.Reflection;
 using System.IO;
 using System.Xml;
-using System.Threading.Tasks;
 
 namespace CYVIVEX.Interface.Module.Comos.Import
 {
@@ -70,7 +69,6 @@ namespace CYVIVEX.Interface.Module.Comos.Import
 
 
             BaseManager.XmlNSManager = new ImportExportXmlNamespaceManager(xPathDoc.CreateNavigator().NameTable);
-            List<ProxyUpdateInformation> puis = new List<ProxyUpdateInformation>();
 
             IList<ProxyUpdateInformation> dummy;
 
@@ -99,12 +97,9 @@ namespace CYVIVEX.Interface.Module.Comos.Import
             if (XmlUtilities.TryGetXPathResult(xPathDocument.CreateNavigator(), BaseManager.XmlNSManager, this.GetXPathActionIdentifier(action), false, out res))
             {          
 
-                var sAction = action.ToString();
-
                 CYVIVEXKernel.LogCustomizing(MethodBase.GetCurrentMethod(), string.Format("{0} object(s)", res.Count.ToString()), "CUSTOMIZING");
 
                 bool processResult = true;
-                List<Task<bool>> taskList = new List<Task<bool>>();
 
                 IDictionary<String, String> importAttributes;
                 // Import attributes are read once per document and shared by every entry of this
@@ -139,9 +134,6 @@ namespace CYVIVEX.Interface.Module.Comos.Import
                             break;
                     }
                 }
-
-                // No tasks are ever added, so this wait returns at once.
-                Task.WaitAll(taskList.ToArray());
 
                 return processResult;
             }
