@@ -95,7 +95,7 @@ namespace CYVIVEX.Interface.Module.Comos.Import
       {
         if (this.Handshake != null)
         {
-          // Add xml scheme version with UTF 8 (
+          // Add xml declaration
           XmlUtilities.AddXmlDeclaration(this.Handshake);
 
           XmlAttribute attribute;
